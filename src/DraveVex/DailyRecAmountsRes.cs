@@ -1,0 +1,19 @@
+namespace DraveVex
+{
+    /// <summary>
+    /// Daily received amounts per payment slot, indexed 0 to 9.
+    /// </summary>
+    public class DailyRecAmountsRes
+	{
+		public decimal AmntPmnt0 { get; set; }
+		public decimal AmntPmnt1 { get; set; }
+		public decimal AmntPmnt2 { get; set; }
+		public decimal AmntPmnt3 { get; set; }
+		public decimal AmntPmnt4 { get; set; }
+		public decimal AmntPmnt5 { get; set; }
+		public decimal AmntPmnt6 { get; set; }
+		public decimal AmntPmnt7 { get; set; }
+		public decimal AmntPmnt8 { get; set; }
+		public decimal AmntPmnt9 { get; set; }
+	}
+}
