@@ -64,6 +64,7 @@ namespace DraveVex
                 WebResponse wr = requestWEB.GetResponse();
                 StreamReader sr = new StreamReader(wr.GetResponseStream());
                 Response = sr.ReadToEnd();
+                wr.Close();
                 // Every reply is kept in FDevice.XMLFile, so it always holds the last successful
                 // answer, whichever command produced it.
                 FDevice.XMLFile = Response;

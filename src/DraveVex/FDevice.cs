@@ -231,6 +231,7 @@ namespace DraveVex
                     int Code = Convert.ToInt32(response.StatusCode);
                     String Desc = response.StatusDescription;
                     String StreamText = new IO.StreamReader(ex.Response.GetResponseStream()).ReadToEnd();
+                    ex.Response.Close();
 
                     // Only the text before the first colon is compared, so any detail after it in
                     // the body does not affect the match.

@@ -1746,7 +1746,7 @@ namespace FoPrintCsarp
 
                 // se sterge virgula de dupa ultima linie din bon
                 if (fisierbon.Length > 2)
-                    fisierbon.Length = fisierbon.Length - 3;
+                    fisierbon.Length = fisierbon.Length - 1 - Environment.NewLine.Length;
                 fisierbon.AppendLine("");
                 fisierbon.AppendLine("],");
                 //Modalitati de plata
@@ -1764,7 +1764,7 @@ namespace FoPrintCsarp
 
                 // se sterge virgula de dupa ultima plata
                 if (fisierbon.Length > 2)
-                    fisierbon.Length = fisierbon.Length - 3;
+                    fisierbon.Length = fisierbon.Length - 1 - Environment.NewLine.Length;
                 
                 fisierbon.AppendLine("");
                 fisierbon.AppendLine("]");
