@@ -1443,13 +1443,13 @@ namespace FoPrintCsarp
                 {
                     // Daisy always uses fixed file names. The old answer file is deleted first so
                     // RapunsCasa cannot read a stale answer.
-                    NumeFisierInchideBon = DirectorBon + "\\DEFEXEC.TXT";
+                    NumeFisierInchideBon = DirectorBon + "/DEFEXEC.TXT";
                     System.IO.StreamWriter file = new System.IO.StreamWriter(NumeFisierInchideBon);
                     file.Write(fisierbon);
                     file.Close();
                     DataFisier = System.DateTime.Now;
-                    NumeFisierBon = DirectorBon + "\\DEFEXEC.TXT";
-                    NumeFisierRaspuns = DirectorBon + "\\DEFANSW.TXT";
+                    NumeFisierBon = DirectorBon + "/DEFEXEC.TXT";
+                    NumeFisierRaspuns = DirectorBon + "/DEFANSW.TXT";
                     try
                     {
                         if (System.IO.File.Exists(NumeFisierRaspuns))

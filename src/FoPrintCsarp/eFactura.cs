@@ -331,10 +331,10 @@ namespace FoPrintCsarp
                 {
                     if (theEntry.Name.IndexOf(".ini") < 0)
                     {
-                        string outpath2 = outputFolder + "\\" + theEntry.Name;
+                        string outpath2 = outputFolder + Path.DirectorySeparatorChar + theEntry.Name;
                         outpath2 = outpath2.Replace("\\ ", "\\");
 
-                        string baseFull = Path.GetFullPath(outputFolder + "\\");
+                        string baseFull = Path.GetFullPath(outputFolder + Path.DirectorySeparatorChar);
                         outpath2 = Path.GetFullPath(outpath2);
                         if (!outpath2.StartsWith(baseFull, StringComparison.OrdinalIgnoreCase))
                             continue;
