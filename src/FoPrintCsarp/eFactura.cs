@@ -22,6 +22,14 @@ namespace FoPrintCsarp
         {
             string surveyResponseTimestamp = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             var FacturaId = "0";
+            try
+            {
+                string folderfacturi = Application.StartupPath + "\\" + "eFactura";
+                Directory.CreateDirectory(folderfacturi);
+                File.AppendAllText(folderfacturi + "\\" + "eFactura.log", surveyResponseTimestamp + " " + tip + " factura: " + idfac + " user: " + user +
+                    " index: " + indexincarcare + " raspuns: " + Raspuns + "\r\n" + RequestXML + "\r\n" + RaspunsXML + "\r\n\r\n");
+            }
+            catch { }
         }
 
         public string CitesteRaspunsuriIndexIncarcare(String indexincarcare, Boolean test, string user, string idfac)
