@@ -1,8 +1,10 @@
 // Stand-in (stubs/): the register maker's client library FPcore, with its command server and the
 // register itself, which can't be had here. It keeps only what FP.cs uses. Every command the
 // register takes is appended to FPcore.journal.txt in the current folder, one line a command:
-// its name and its arguments as JSON. It keeps whether a fiscal receipt is open and refuses what
-// a register refuses, with the status bytes FP.HandleException reads.
+// its name and its arguments as JSON. It keeps the registers (port or address) that have a fiscal
+// receipt open in FPcore.bonuri-deschise.txt beside it, so that, as on a register, a receipt left
+// open outlives the connection, and refuses what a register refuses, with the status bytes
+// FP.HandleException reads.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -46,15 +48,31 @@ namespace DraveVex
 
         public const string Jurnal = "FPcore.journal.txt";
         private bool conectat = false;
-        private bool bonDeschis = false;
+        private string casa = "";
+        private const string BonuriDeschise = "FPcore.bonuri-deschise.txt";
+
+        private bool bonDeschis
+        {
+            get { return File.Exists(BonuriDeschise) && Array.IndexOf(File.ReadAllLines(BonuriDeschise), casa) >= 0; }
+            set
+            {
+                List<string> cuBonDeschis = new List<string>(File.Exists(BonuriDeschise) ? File.ReadAllLines(BonuriDeschise) : new string[0]);
+                cuBonDeschis.Remove(casa);
+                if (value)
+                    cuBonDeschis.Add(casa);
+                File.WriteAllLines(BonuriDeschise, cuBonDeschis);
+            }
+        }
 
         public void ServerSetDeviceTcpSettings(string ip, int port, string password)
         {
+            casa = ip + ":" + port;
             conectat = true;
         }
 
         public void ServerSetDeviceSerialPortSettings(string com, int baud)
         {
+            casa = com;
             conectat = true;
         }
 

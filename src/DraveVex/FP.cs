@@ -249,7 +249,8 @@ namespace DraveVex
 		{
 			string ret = "OK";
 
-            decimal paddv = dis;
+            // The price correction is sent as a discount, so negative.
+            decimal paddv = 0 - dis;
             decimal padisc = 0;
             decimal namedd = 0;
             decimal categ = 0;
@@ -547,8 +548,7 @@ namespace DraveVex
                     if(adresa.Length > 30)
                     {
                         field4 = adresa.Substring(0, 30);
-                        // The part of the address after 30 characters goes to InvFree1. The full
-                        // address is still sent in Address.
+                        // The part of the address after 30 characters goes to InvFree1.
                         field3 = adresa.Substring(30, adresa.Length - 30);
                     } else
                         field4 = adresa;
@@ -562,7 +562,7 @@ namespace DraveVex
                         InvFree2 = "Jud: " + judet,
                         InvFree3 = "Nr Reg: " + nrreg,                        
                         InvFree4 = "-",
-                        Address = adresa
+                        Address = field4
 					});
 				}
 				catch (SException serr)

@@ -268,9 +268,9 @@ namespace FoPrintCsarp
                 Status = Status + "\r\nDeschide bon fiscal : " + util_ldir;
                 if (util_ldir.IndexOf("OK") != 0)
                 {
-                    // Cancellation is attempted only when Status itself begins with "Eroare : ".
-                    // Otherwise the method returns without closing the connection.
-                    if (Status.IndexOf("Eroare : ")==0)// erori de comunicare nu de format
+                    // A refusal of the register ("Eroare : ...") cancels the receipt left open and
+                    // closes the connection.
+                    if (util_ldir.IndexOf("Eroare : ")==0)// erori de comunicare nu de format
                     {
                         AnuleazaBonDeschis();
                         InchideConexiune(com);
@@ -813,8 +813,8 @@ namespace FoPrintCsarp
             else
                 if (ModelCasa.ToUpper() == "ATHLOS")
             {
-                // The Athlos path gets the original total and a correction of 0.
-                return ca.VanzareProdus(numeprodus, um, pret, cantitate, dep, ctva, total, 0, idprodus);
+                // The Athlos path gets the original total and the correction, sent as a discount.
+                return ca.VanzareProdus(numeprodus, um, pret, cantitate, dep, ctva, total, corectie, idprodus);
             }
             else
                 if (ModelCasa.ToUpper().IndexOf("FISCALNET") >= 0)
@@ -1339,11 +1339,13 @@ namespace FoPrintCsarp
             {
                 decimal procent_disc;
                 procent_disc = 0;
+                if (disc > 0)
+                    disc = 0 - disc;
                 try
                 {
                     // Daisy, Fisco and Datecs-old take a percentage. The base is rebuilt as the
-                    // total minus disc. Example: total 90 and disc -10 give a base of 100 and
-                    // 10.00%. A zero base leaves the percentage at 0.
+                    // total minus disc, disc being taken as negative. Example: total 90 and disc
+                    // 10 give a base of 100 and 10.00%. A zero base leaves the percentage at 0.
                     procent_disc = Math.Round((-disc) / (total_bon_dupa_vanzare - (disc)) * 100, 2, MidpointRounding.AwayFromZero);
                 }
                 catch { }
@@ -1894,6 +1896,7 @@ namespace FoPrintCsarp
             }
             else
                                 if (ModelCasa.ToUpper().IndexOf("SEDPRINT") >= 0 ||
+                ModelCasa.ToUpper().IndexOf("FISCO") >= 0 || ModelCasa.ToUpper().IndexOf("DATECSOLD") >= 0 ||
                 ModelCasa.ToUpper().IndexOf("SERVERTREMOL") >= 0 || ModelCasa.ToUpper().IndexOf("SERVERZIT") >= 0 ||
                 ModelCasa.ToUpper().IndexOf("INCOTEX") >= 0 || ModelCasa.ToUpper().IndexOf("ELTRADE") >= 0)
             {

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using DraveVex;
@@ -81,8 +82,8 @@ namespace FoPrint.Tests
         {
             string dir = DirTemp();
             int inainte = Sim.Cereri.Count;
-            string bon = Scrie(dir, Bon("Athlos", "127.0.0.1:8081", "", "7.00", "0",
-                Linie("Paine", "2", "5.00", "10.00", "1.00"), Linie("Reducere", "1", "-2.00", "-2.00")));
+            string bon = Scrie(dir, Bon("Athlos", "127.0.0.1:8081", "", "17.00", "0",
+                Linie("Paine", "2", "5.00", "10.00", "1.00"), Linie("Reducere", "1", "-2.00", "-2.00"), Linie("Apa", "3", "3.33", "10.00")));
 
             string rez = new CasaDeMarcat("").TiparesteBonJSON(bon);
 
@@ -94,6 +95,9 @@ namespace FoPrint.Tests
             Assert.Contains(cereri, c => c.Contains("order=mod&Amount=1,00&"));
             Assert.Contains(cereri, c => c.Contains("Order=comment&Use=Extern&Descr=Reducere&"));
             Assert.Contains(cereri, c => c.Contains("order=mod&Amount=2,00&"));
+            // 3 x 3.34 = 10.02: corectia 0,02 se scade imediat dupa vanzare
+            int apa = Array.FindIndex(cereri, c => c.Contains("&Descr=Apa&VATCode=1&Quant=3,000&QuantDescr=buc&price=3,34&"));
+            Assert.Contains("order=mod&Amount=0,02&", cereri[apa + 2]);
             Assert.Contains("Order=pay&Code=0&Amount=0&", cereri.Last());
             Assert.Contains("0:NO_RCPT", rez.Substring(rez.LastIndexOf("Inchide Bon")));
         }

@@ -123,19 +123,59 @@ namespace FoPrint.Tests
         }
 
         [Fact]
-        public void FP_TexteleComenzilorRefuzateSiAdresaImpartita()
+        public void FP_TexteleComenzilorRefuzate()
         {
             DirTemp();
             FP fp = new FP();
             Assert.StartsWith("OK : Casa conectata !", fp._DeschideConexiune("COM1", 9600));
 
             Assert.StartsWith("Comanda OK.\nComanda invalida.\n", fp._VanzareProdus("Paine", "buc", 5m, 1m, "1", "1", 5m, 0m));
-            Assert.Equal("OK", fp._DeschideBonFiscal("Client", "RO1", "J1", new string('a', 30) + "bbbbb", "B"));
+            Assert.Equal("OK", fp._DeschideBonFiscal("Client", "RO1", "J1", "Str. Lunga 1", "B"));
             Assert.StartsWith("Eroare : Exista bon fiscal deschis\nOK.\n", fp._DeschideBonFiscal("", "", "", "", ""));
+        }
 
-            string deschis = Jurnal(FPcore.Jurnal).Last();
-            Assert.Contains("\"InvFree1\":\"bbbbb\"", deschis);
-            Assert.Contains("\"Address\":\"" + new string('a', 30) + "bbbbb\"", deschis);
+        [Fact]
+        public void TremolM20_BonRamasDeschisAnulatAdresaImpartitaCorectiaCaDiscount()
+        {
+            string dir = DirTemp();
+            // un bon ramas deschis pe casa dintr-o conexiune anterioara
+            FP altaConexiune = new FP();
+            altaConexiune._DeschideConexiune("COM1", 9600);
+            altaConexiune._DeschideBonFiscal("", "", "", "", "");
+            JObject b = Bon("TremolM20", "COM1", "", "10.00", "0", Linie("Apa plata 2L", "3", "3.33", "10.00"));
+            b["DateClient"]["adresa"] = "Strada Mihai Eminescu nr. 123, bl. A4, sc. 2, ap. 15";
+            string bon = Scrie(dir, b);
+
+            Assert.Contains("Deschide bon fiscal : Eroare : Exista bon fiscal deschis", new CasaDeMarcat("").TiparesteBonJSON(bon));
+            Assert.StartsWith("CancelFiscReceipt", Jurnal(FPcore.Jurnal).Last());
+
+            Assert.DoesNotContain("INCOMPLETA", new CasaDeMarcat("").TiparesteBonJSON(bon));
+            string[] j = Jurnal(FPcore.Jurnal);
+            string deschis = j.Single(l => l.StartsWith("OpenSpecialFiscDocument"));
+            Assert.Contains("\"InvFree1\":\" bl. A4, sc. 2, ap. 15\"", deschis);
+            Assert.Contains("\"Address\":\"Strada Mihai Eminescu nr. 123,\"", deschis);
+            Assert.Contains("\"Price\":3.34,\"Quantity\":3.0,\"DepNo\":1,\"DiscAddP\":0.0,\"DiscAddV\":-0.02,", j.Single(l => l.StartsWith("SaleOrCorrection")));
+        }
+
+        [Fact]
+        public void DiscountProcentual_DaisySiFisco_DiscountulLinieiSiCorectiaSeScad()
+        {
+            Func<string, string, JObject> bon = (casa, dir) => Bon(casa, "", dir, "18.00", "0",
+                Linie("Paine alba", "2", "4.50", "9.00", "1.00", "9%"), Linie("Apa plata 2L", "3", "3.33", "10.00"));
+            string d = DirTemp();
+            var daisy = Raspunde(d, "*DEFEXEC.TXT", Path.Combine(d, "DEFANSW.TXT"), t => t);
+            string rez = new CasaDeMarcat("").TiparesteBonJSON(Scrie(d, bon("DaisyExpertSX", d)));
+            daisy.Wait();
+            Assert.EndsWith("Raspuns casa 1 : OK", rez);
+            Assert.Equal(new[] { "C,1,______,_,__;1;11.11;;;;" }, File.ReadAllLines(Path.Combine(d, "DEFEXEC.TXT")).Where(l => l.StartsWith("C,")));
+
+            d = DirTemp();
+            rez = new CasaDeMarcat("").TiparesteBonJSON(Scrie(d, bon("Fisco", d)));
+            Assert.EndsWith("Raspuns casa 1 : OK", rez);
+            Assert.DoesNotContain("INCOMPLETA", rez);
+            string[] fisco = File.ReadAllLines(Directory.GetFiles(d, "BF*.bon").Single());
+            Assert.Equal(new[] { "C,1,______,_,__;1;11.11;;;;", "C,1,______,_,__;1;0.11;;;;" }, fisco.Where(l => l.StartsWith("C,")));
+            Assert.DoesNotContain(fisco, l => l.Contains("CORECTIE DISCOUNT"));
         }
 
         [Fact]
