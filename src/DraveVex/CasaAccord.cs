@@ -144,7 +144,7 @@ namespace DraveVex
             if (res)
                 return result + " Succes : " + res.ToString();
             else
-                return result + " " + FDevice.nLastError.ToString() + " - " + FDevice.sLastError.ToString();
+                return "N" + result + " " + FDevice.nLastError.ToString() + " - " + FDevice.sLastError.ToString();
         }
 
         public string RaportX()
@@ -168,7 +168,7 @@ namespace DraveVex
             if (res)
                 return result + " Succes : " + res.ToString();
             else
-                return result + " " + FDevice.nLastError.ToString() + " - " + FDevice.sLastError.ToString();
+                return "N" + result + " " + FDevice.nLastError.ToString() + " - " + FDevice.sLastError.ToString();
         }
 
         public string DeschideBonFiscal(string client, string cif, string nrreg, string adresa, string judet)

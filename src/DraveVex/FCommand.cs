@@ -35,6 +35,7 @@ namespace DraveVex
             byte[] DATU = Encoding.ASCII.GetBytes(RequestData);
             string Response = null;
             FDevice.ExeptionWeb = null;
+            FDevice.ExeptionWebBody = null;
 
             FDevice.ExecuteString = RequestData;
 
@@ -136,16 +137,16 @@ namespace DraveVex
                 {
                     try
                     {
-                        // A missing ANSW node is swallowed here. The two lines below then split
-                        // whatever array BatStatus already holds.
+                        // A missing ANSW node is swallowed here: the battery status keeps its
+                        // earlier values and the general parameters are still read.
                         FDevice.BatStatus = xmlfile.SelectSingleNode("//DB_ANSWER/ANSW" + BatRow.ToString().Trim()).InnerText.Split(':');
+                        FDevice.nBatStatus = int.Parse(FDevice.BatStatus[0]);
+                        FDevice.sBatStatus = FDevice.BatStatus[1];
                     }
                     catch
                     {
 
                     }
-                    FDevice.nBatStatus = int.Parse(FDevice.BatStatus[0]);
-                    FDevice.sBatStatus = FDevice.BatStatus[1];
                 }
                 FDevice.DeviceSerialNo = xmlfile.SelectSingleNode("/NET_TAX_DATABASE/@DeviceSerialNo").InnerText;
                 FDevice.CurrentCLRKCode = xmlfile.SelectSingleNode("//GEN_PAR/CurrentCLRKCode").InnerText;
@@ -826,6 +827,9 @@ namespace DraveVex
                 PreData1 = ExecutePost(MethodBase.GetCurrentMethod().Name, "db=fmem&code=" + (FMEMXMLFirstAnalyser(PreData) - 1).ToString() + "&endcode=" + (FMEMXMLFirstAnalyser(PreData) - 1).ToString() + "&makexmlotf=stat");
 
                 PreArray = FMEMXMLRecalcAnalyser(PreData1);
+                // No record comes before Z 1: its baseline totals are 0.
+                if (FMEMXMLFirstAnalyser(PreData) == 1)
+                    PreArray.AddRange(new object[] { "", 0, "", 0m, 0m, 0m, 0m, 0m, 0m, 0m, 0m, 0m, 0m, 0m });
 
                 DataString = ExecutePost(MethodBase.GetCurrentMethod().Name, "db=fmem&code=" + sNoOrDateFrom + "&endcode=" + sNoOrDateTo + "&makexmlotf=stat");
 
@@ -943,7 +947,7 @@ namespace DraveVex
             ArrayList ReturnArray = new ArrayList();
             // The culture is switched before the baseline is parsed, so decimal strings follow the
             // configured language. The change stays on the calling thread afterwards.
-            if (FDevice.LangCode != "")
+            if (!string.IsNullOrEmpty(FDevice.LangCode))
             {
                 Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(FDevice.LangCode);
             }
@@ -1223,7 +1227,7 @@ namespace DraveVex
             FDevice.Exeption = null;
             try
             {
-                string DataString = ExecutePost(MethodBase.GetCurrentMethod().Name, "Order=cmd&Action=Void_Xact&Code=" + FDevice.LastXactNo.ToString().Trim() + "&Creator=" + FDevice.Creator.ToString().Trim() + "&SeqNo=" + FDevice.SeqNo.ToString().Trim() + "&Do=&DB=gen_parSync=&&makexmlotf=stat");
+                string DataString = ExecutePost(MethodBase.GetCurrentMethod().Name, "Order=cmd&Action=Void_Xact&Code=" + FDevice.LastXactNo.ToString().Trim() + "&Creator=" + FDevice.Creator.ToString().Trim() + "&SeqNo=" + FDevice.SeqNo.ToString().Trim() + "&Do=&DB=gen_par&Sync=&makexmlotf=stat");
                 FDevice.SeqNo++;
                 GenParXMLAnalyser(MethodBase.GetCurrentMethod().Name, DataString, 1);
             }
@@ -1298,7 +1302,7 @@ namespace DraveVex
         }
 
         /// <summary>
-        /// Unlike ItemComment, the text is neither cleaned nor URL-encoded here.
+        /// Unlike ItemComment, the text is URL-encoded but not cleaned here.
         /// </summary>
         public static bool ItemCommentEnd(string sDescription)
         {
@@ -1306,7 +1310,7 @@ namespace DraveVex
             FDevice.Exeption = null;
             try
             {
-                string DataString = ExecutePost(MethodBase.GetCurrentMethod().Name, "order=comment&use=End&descr=" + sDescription + "&Creator=" + FDevice.Creator.ToString().Trim() + "&SeqNo=" + FDevice.SeqNo.ToString() + "&do=&sync=&db=&ask=MACAddr&makexmlotf=stat");
+                string DataString = ExecutePost(MethodBase.GetCurrentMethod().Name, "order=comment&use=End&descr=" + System.Web.HttpUtility.UrlEncode(sDescription) + "&Creator=" + FDevice.Creator.ToString().Trim() + "&SeqNo=" + FDevice.SeqNo.ToString() + "&do=&sync=&db=&ask=MACAddr&makexmlotf=stat");
                 FDevice.SeqNo++;
             }
             catch (Exception ex)
@@ -1329,7 +1333,7 @@ namespace DraveVex
             FDevice.Exeption = null;
             try
             {
-                string DataString = ExecutePost(MethodBase.GetCurrentMethod().Name, "order=comment&use=start&descr=" + sDescription + "&Creator=" + FDevice.Creator.ToString().Trim() + "&SeqNo=" + FDevice.SeqNo.ToString() + "&do=&sync=&db=&ask=MACAddr&makexmlotf=stat");
+                string DataString = ExecutePost(MethodBase.GetCurrentMethod().Name, "order=comment&use=start&descr=" + System.Web.HttpUtility.UrlEncode(sDescription) + "&Creator=" + FDevice.Creator.ToString().Trim() + "&SeqNo=" + FDevice.SeqNo.ToString() + "&do=&sync=&db=&ask=MACAddr&makexmlotf=stat");
                 FDevice.SeqNo++;
             }
             catch (Exception ex)

@@ -221,6 +221,7 @@ namespace DraveVex
                 // A successful response is ignored on purpose. Only the printer's 401 reply, which
                 // arrives as a WebException, counts as a match.
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();                
+                response.Close();
             }
             catch (WebException ex)
             {

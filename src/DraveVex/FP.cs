@@ -154,7 +154,7 @@ namespace DraveVex
                 if (i > 0)
                     err = err + "\n" + sx.ToString().Substring(0, i);
                 else
-                    err = "\n" + sx.ToString();
+                    err = err + "\n" + sx.ToString();
                 // server version
                 if (err.IndexOf("Server definitions are newer than yours") >= 0)
                     err = "OK : " + err;

@@ -67,7 +67,8 @@ namespace FoPrintCsarp
         public string TiparesteBonJSON(string calejson)
         {
             // Status starts with "OK" and each step appends a line to it. The caller gets the
-            // whole log back, and a result that starts with "N" (from "NOK") marks a failure.
+            // whole log back, and a result that starts with "N" (from "NOK") or holds
+            // "PRINTARE INCOMPLETA" marks a failure.
             string Status = "OK";
             if (!System.IO.File.Exists(calejson))
                 return "NOK : Nu exista fisierul bonului in : " + calejson;
@@ -226,7 +227,7 @@ namespace FoPrintCsarp
                 catch { Status = Status + "\r\nDate invalide JSON : modalitati plata valori"; }
 
                 // Terminal POS : pentru plata cardului geneream o comanda si trimitem suma catre placa
-                if (configurare.IndexOf("POSTerminal") > 0)
+                if (configurare.IndexOf("POSTerminal") >= 0)
                 {
                     try
                     {
@@ -276,7 +277,7 @@ namespace FoPrintCsarp
                         InchideConexiune(com);
                     }
 
-                    return Status;
+                    return Status + "\r\nPRINTARE INCOMPLETA !!!";
                 }
                 #region Discount la sfarsit
                 // For these two models, all negative-price lines are first merged into one
@@ -527,7 +528,7 @@ namespace FoPrintCsarp
                             valMan = 0 - valMan;
                         util_ldir = NumerarSertar(valMan);
                     }
-                    catch { }
+                    catch { util_ldir = "NOK"; Status = Status + "\r\nDate invalide JSON : param1"; }
 
                 }
                 else if (com1 == "X")
@@ -623,9 +624,9 @@ namespace FoPrintCsarp
                     // AICI DETECTEAZA DISCOUNTUL
                     if (pret<0 && cant > 0)
                     {
-                        // The test is greater than 0, not greater than or equal to 0, so a
-                        // discount line found at index 0 is not zeroed by a later one.
-                        if (pozi_discount > 0)// Daca e deja nu mai adauga la articolul discount
+                        // A discount line found earlier, at any index, is zeroed: its value is
+                        // carried into this one.
+                        if (pozi_discount >= 0)// Daca e deja nu mai adauga la articolul discount
                         {
                                 try
                                 {
@@ -641,7 +642,7 @@ namespace FoPrintCsarp
                         }
                         try
                         {
-                            if (pozi_discount > 0)
+                            if (pozi_discount >= 0)
                             {
                                 bj["LiniiBon"][nr]["nume"] = "DISCOUNT BON";
                             }
@@ -862,9 +863,9 @@ namespace FoPrintCsarp
                     nrpozitievanzarebon = nrpozitievanzarebon + 1;
                     if (dep == "0")
                         dep = "1";
-                    fisierbon.AppendLine("%" + nrpozitievanzarebon.ToString() + "^" + numeprodus.Replace(" ^ ", "") + "^" +
+                    fisierbon.AppendLine("%" + nrpozitievanzarebon.ToString() + "^" + numeprodus.Replace("^", "") + "^" +
                         pret.ToString("0.00", CultureInfo.InvariantCulture).Replace(",", "")
-                +"^" + cantitate.ToString("0.000").Replace(",", "") + "|" + um.ToString() + "^" +ctva);
+                +"^" + cantitate.ToString("0.000", CultureInfo.InvariantCulture).Replace(",", "") + "|" + um.ToString() + "^" +ctva);
                                         
                     // Corectie
                     if (corectie != 0)
@@ -912,7 +913,7 @@ namespace FoPrintCsarp
                     // Each item ends with ",", and InchideBon later trims the comma after the last
                     // line.
                     fisierbon.AppendLine("{ \"lineType\": \"item\", \"name\": \"" + CurataPentruJsonManual(numeprodus) + "\", \"price\": " + pret.ToString("0.00", CultureInfo.InvariantCulture).Replace(",", "")
-                        + ", \"quantity\": " + cantitate.ToString("0.000", CultureInfo.InvariantCulture).Replace(",", "") + ", \"vatClass\": \"" + tva_letter + "\", \"unit\": \"" + um.ToString()
+                        + ", \"quantity\": " + cantitate.ToString("0.000", CultureInfo.InvariantCulture).Replace(",", "") + ", \"vatClass\": \"" + tva_letter + "\", \"unit\": \"" + CurataPentruJsonManual(um)
                         + "\" ,\"departament\": "+dep.ToString()+"},");
                     
                     // Corectie

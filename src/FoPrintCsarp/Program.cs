@@ -23,6 +23,7 @@ namespace FoPrintCsarp
             }
             else
             {
+                System.IO.Directory.CreateDirectory("C:\\quadatix-online");
                 System.IO.File.WriteAllText("C:\\\\quadatix-online\\\\conf.txt", "False");
                 printSucces = "False";
             }
@@ -261,7 +262,7 @@ namespace FoPrintCsarp
                                             if (aParams[8].IndexOf("COM") >= 0
                                                 || (aParams[8].IndexOf(".") < 0))
                                             {
-                                                if (int.TryParse(aParams[8], out comPort) == false)
+                                                if (int.TryParse(aParams[8], out comPort) == false && aParams[8].Length >= 3)
                                                     int.TryParse(aParams[8].Substring(3, aParams[8].Length - 3), out comPort);
                                             }
                                             else
@@ -439,6 +440,7 @@ namespace FoPrintCsarp
                                     catch (Exception e)
                                     {
                                         e.GetBaseException();
+                                        try { DUDEService.StopCOMServer(); } catch { }
                                         MessageBox.Show("Driverul casei de marcat(DUDE) nu este instalat." + e.Message + e.StackTrace, "Quadatix-Online Printare Bon", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                     }
 
@@ -458,7 +460,7 @@ namespace FoPrintCsarp
 
                                         if (printSucces == "False")
                                         {
-                                            if (raspuns.IndexOf("OK") == 0)
+                                            if (raspuns.IndexOf("OK") == 0 && raspuns.IndexOf("PRINTARE INCOMPLETA") < 0)
                                             {
                                                 AutoClosingMessageBox.Show("Bonul a fost trimis!",
                                                                           "Quadatix-Online Printare Bon", 5000);

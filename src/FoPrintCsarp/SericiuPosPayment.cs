@@ -31,7 +31,7 @@ namespace FoPrintCsarp
                     {
                         PosPaymentStatus posResult = JsonConvert.DeserializeObject<PosPaymentStatus>(resultString);
                         if (posResult.Pong)
-                            result = "Serviciu: OK" + "\n" + "Dispozitiv: " + posResult.Provider.ToString() + "\n" + "Conectat: "+ posResult.Connected.ToString();
+                            result = "Serviciu: OK" + "\n" + "Dispozitiv: " + posResult.Provider + "\n" + "Conectat: "+ posResult.Connected.ToString();
                     }
                     catch (Exception)
                     {
@@ -42,6 +42,7 @@ namespace FoPrintCsarp
                 {
                     result = "NOK: Statuscode:false";
                 }
+                try { response.Dispose(); httpClient.Dispose(); } catch { };
             }
             catch (Exception)
             {
@@ -70,7 +71,7 @@ namespace FoPrintCsarp
                     PosPaymentResponse posResult = JsonConvert.DeserializeObject<PosPaymentResponse>(responseString);
                     if (posResult.Success.GetValueOrDefault())
                     {
-                        result = "OK: Status:" + posResult.Status.ToString() + " Result:" + posResult.Result.ToString();
+                        result = "OK: Status:" + posResult.Status + " Result:" + posResult.Result.ToString();
                     }
                     else
                     {
@@ -150,6 +151,7 @@ namespace FoPrintCsarp
                                     else
                                         result = "NOK: Raspuns primit:" + responseString + "\nRetrimite bon id, raspuns primit:" + rezq;
                                 }
+                                else result = "NOK: Raspuns primit:" + responseString;
                             } else
                             {
                                 result = "NOK: Raspuns primit:" + responseString;

@@ -35,7 +35,7 @@ namespace FoPrintCsarp
         public string CitesteRaspunsuriIndexIncarcare(String indexincarcare, Boolean test, string user, string idfac)
         {
             string result = "";
-            string url = "https://webserviceapl.anaf.ro/test/FCTEL/rest/";
+            string url = test ? "https://webserviceapl.anaf.ro/test/FCTEL/rest/" : "https://webserviceapl.anaf.ro/prod/FCTEL/rest/";
             Boolean s_incarcat = false;
             System.Net.ServicePointManager.Expect100Continue = true;
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3 | System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
@@ -206,6 +206,7 @@ namespace FoPrintCsarp
                                     {
                                         StreamReader reader = new StreamReader(filesString[k].ToString());
                                         extraresults = extraresults + "\n\n"+ reader.ReadToEnd();
+                                        reader.Close();
                                     }
                                     catch { }
                                 }
@@ -235,7 +236,7 @@ namespace FoPrintCsarp
         {
             Boolean s_incarcat = false;
             String result = "";
-            string url = "https://webserviceapl.anaf.ro/test/FCTEL/rest/";
+            string url = test ? "https://webserviceapl.anaf.ro/test/FCTEL/rest/" : "https://webserviceapl.anaf.ro/prod/FCTEL/rest/";
             try
             {
                 System.Net.ServicePointManager.Expect100Continue = true;

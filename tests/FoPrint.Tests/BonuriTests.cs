@@ -125,6 +125,12 @@ namespace FoPrint.Tests
             Assert.Equal("CARD", (string)trimis["payments"][0]["type"]);
             Assert.Equal(9.00m, (decimal)trimis["payments"][0]["amount"]);
             Assert.Equal("CASH", (string)trimis["payments"][1]["type"]);
+
+            // marcajul terminalului POS la inceputul parametrilor
+            inainte = Sim.Cereri.Count;
+            b["DateConfigurare"]["parametrii"] = "POSTerminal";
+            new CasaDeMarcat("").TiparesteBonJSON(Scrie(dir, b));
+            Assert.StartsWith("POST /purchase { \"amount\" : 900,", Sim.Cereri[inainte]);
         }
 
         [Theory]

@@ -65,11 +65,30 @@ namespace FoPrint.Tests
         }
 
         [Fact]
-        public void DaisyExpertSX_LiniileNegativeDevinUnSinguDiscountPeBon()
+        public void Eltrade_CantitateaCuPunctInOriceCultura()
+        {
+            System.Globalization.CultureInfo cultura = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("ro-RO");
+            try
+            {
+                CasaDeMarcat c = new CasaDeMarcat("Eltrade");
+                Assert.Equal("OK", c.VanzareProdus("Lapte", "buc", 5m, 1.5m, "1", "1", 7.50m, "", 7.50m, "19%"));
+                Assert.Equal(new[] { "%1^Lapte^5.00^1.500|buc^1" }, Linii(c));
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = cultura; }
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void DaisyExpertSX_LiniileNegativeDevinUnSinguDiscountPeBon(bool reducereaPrima)
         {
             string dir = DirTemp();
-            string bon = Scrie(dir, Bon("DaisyExpertSX", "", dir, "25.00", "0", Linie("Paine", "1", "10.00", "10.00"), Linie("Apa", "1", "20.00", "20.00"),
-                Linie("Reducere1", "1", "-3.00", "-3.00"), Linie("Reducere2", "1", "-2.00", "-2.00")));
+            JObject[] linii = { Linie("Paine", "1", "10.00", "10.00"), Linie("Apa", "1", "20.00", "20.00"),
+                Linie("Reducere1", "1", "-3.00", "-3.00"), Linie("Reducere2", "1", "-2.00", "-2.00") };
+            if (reducereaPrima)
+                linii = new[] { linii[2], linii[0], linii[1], linii[3] };
+            string bon = Scrie(dir, Bon("DaisyExpertSX", "", dir, "25.00", "0", linii));
             var casa = Raspunde(dir, "*DEFEXEC.TXT", Path.Combine(dir, "DEFANSW.TXT"), t => t);
 
             string rez = new CasaDeMarcat("").TiparesteBonJSON(bon);
@@ -106,7 +125,7 @@ namespace FoPrint.Tests
         }
 
         [Fact]
-        public void TrimiteBF_BonRefuzatSeAnuleazaIarPendingSeRetrimite()
+        public void ServiciulPOS_BonRefuzatSeAnuleazaPendingSeRetrimitePlataFaraStareReusita()
         {
             using (Ascultator a = new Ascultator((cale, corp) => Encoding.UTF8.GetBytes(cale == "/fiscal/receipt" ? "{\"Success\":false,\"id\":\"7\"}" : "{\"Success\":true}")))
             {
@@ -120,6 +139,9 @@ namespace FoPrint.Tests
                 Assert.StartsWith("OK: Raspuns primit:", rez);
                 Assert.Equal("POST /fiscal/queue {\"action\": \"retry\",\"id\": \"8\"}", a.Cereri[1]);
             }
+            // plata cu cardul reusita, fara camp de stare in raspuns
+            using (Ascultator a = new Ascultator((cale, corp) => Encoding.UTF8.GetBytes("{\"Success\":true,\"Result\":0}")))
+                Assert.Equal("OK: Status: Result:0", new SericiuPosPayment("http://" + a.Adresa).TrimiteSumaPos(9m, "1"));
         }
 
         [Fact]
@@ -146,7 +168,9 @@ namespace FoPrint.Tests
             b["DateClient"]["adresa"] = "Strada Mihai Eminescu nr. 123, bl. A4, sc. 2, ap. 15";
             string bon = Scrie(dir, b);
 
-            Assert.Contains("Deschide bon fiscal : Eroare : Exista bon fiscal deschis", new CasaDeMarcat("").TiparesteBonJSON(bon));
+            string refuzat = new CasaDeMarcat("").TiparesteBonJSON(bon);
+            Assert.Contains("Deschide bon fiscal : Eroare : Exista bon fiscal deschis", refuzat);
+            Assert.EndsWith("PRINTARE INCOMPLETA !!!", refuzat);
             Assert.StartsWith("CancelFiscReceipt", Jurnal(FPcore.Jurnal).Last());
 
             Assert.DoesNotContain("INCOMPLETA", new CasaDeMarcat("").TiparesteBonJSON(bon));
@@ -196,6 +220,31 @@ namespace FoPrint.Tests
                 tipBon = "1:FISCAL_RCPT";
                 Assert.Equal("OK - Status casa : 0 - OK\n", new CasaDeMarcat("Athlos").DeschideConexiune(a.Adresa, 0, ""));
             }
+        }
+
+        [Fact]
+        public void FMReportByXML_PrimulZSeScadeDinZero()
+        {
+            Func<int, string> z = n => "<FMEM><T>28:GRAND TOTALA *Z*</T><N>" + n + "</N><H>h" + n + "</H>" + string.Concat(Enumerable.Repeat("<V>" + n * 100 + "</V>", 11)) + "</FMEM>";
+            using (Ascultator a = new Ascultator((cale, corp) => Encoding.UTF8.GetBytes("<NET_TAX_DATABASE DeviceSerialNo=\"S1\">" +
+                (corp.Contains("code=1&endcode=1&") ? z(1) : corp.Contains("code=1&endcode=2&") ? z(1) + z(2) : "") + "</NET_TAX_DATABASE>")))
+            {
+                new CasaAccord(a.Adresa);
+                System.Collections.ArrayList r = FCommand.FMReportByXML("1", "2");
+                Assert.Equal(28, r.Count);
+                Assert.Equal(100m, r[3]);
+                Assert.Equal(100m, r[13]);
+                Assert.Equal(2, r[15]);
+                Assert.Equal(100m, r[17]);
+            }
+        }
+
+        [Fact]
+        public void ItemCancel_CerereaCereParametriiGenerali()
+        {
+            new CasaAccord("127.0.0.1:8081");
+            FCommand.ItemCancel();
+            Assert.EndsWith("&Do=&DB=gen_par&Sync=&makexmlotf=stat", Sim.Cereri.Last());
         }
 
         [Fact]
