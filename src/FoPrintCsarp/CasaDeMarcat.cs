@@ -1434,8 +1434,8 @@ namespace FoPrintCsarp
                 // at port 8080.
                 if (link.Length == 0)
                     link = "http://localhost:8080";
-                SericiuPosPayment transfer= new
-                    SericiuPosPayment();
+                ServiciuPosPayment transfer= new
+                    ServiciuPosPayment();
                 rez=  transfer.TrimiteBF(link, fisierbon.ToString());
             }           
             else
@@ -1562,8 +1562,8 @@ namespace FoPrintCsarp
                 string link = POSTerminalLink;
                 if (link.Length == 0)
                     link = "http://localhost:8080";
-                SericiuPosPayment transfer = new
-                    SericiuPosPayment();
+                ServiciuPosPayment transfer = new
+                    ServiciuPosPayment();
                 rez = transfer.TrimiteBF(link, fisierbon.ToString());
             }
             return rez;
@@ -1572,8 +1572,8 @@ namespace FoPrintCsarp
         public string TrimitePOSTerminalCard(decimal card)
         {
             string rez = "OK";
-            SericiuPosPayment transfer = new
-                    SericiuPosPayment();
+            ServiciuPosPayment transfer = new
+                    ServiciuPosPayment();
             rez = transfer.TrimiteSumaPos(card, "");
             return rez;
         }

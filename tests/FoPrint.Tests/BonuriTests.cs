@@ -152,7 +152,7 @@ namespace FoPrint.Tests
         [Fact]
         public void VerificaPOS_RaspundeServiciulPornit()
         {
-            Assert.Equal("Serviciu: OK\nDispozitiv: Simulator\nConectat: True", new SericiuPosPayment().VerificaPOS());
+            Assert.Equal("Serviciu: OK\nDispozitiv: Simulator\nConectat: True", new ServiciuPosPayment().VerificaPOS());
         }
 
         [Fact]

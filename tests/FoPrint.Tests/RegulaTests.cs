@@ -129,19 +129,19 @@ namespace FoPrint.Tests
         {
             using (Ascultator a = new Ascultator((cale, corp) => Encoding.UTF8.GetBytes(cale == "/fiscal/receipt" ? "{\"Success\":false,\"id\":\"7\"}" : "{\"Success\":true}")))
             {
-                string rez = new SericiuPosPayment().TrimiteBF("http://" + a.Adresa, "{}");
+                string rez = new ServiciuPosPayment().TrimiteBF("http://" + a.Adresa, "{}");
                 Assert.StartsWith("NOK: Raspuns primit:{\"Success\":false,\"id\":\"7\"}\nAnulare bon id, raspuns primit:OK", rez);
                 Assert.Equal("POST /fiscal/queue {\"action\": \"cancel\",\"id\": \"7\"}", a.Cereri[1]);
             }
             using (Ascultator a = new Ascultator((cale, corp) => Encoding.UTF8.GetBytes(cale == "/fiscal/receipt" ? "{\"status\":\"pending\",\"id\":\"8\"}" : "{\"Success\":true}")))
             {
-                string rez = new SericiuPosPayment().TrimiteBF("http://" + a.Adresa, "{}");
+                string rez = new ServiciuPosPayment().TrimiteBF("http://" + a.Adresa, "{}");
                 Assert.StartsWith("OK: Raspuns primit:", rez);
                 Assert.Equal("POST /fiscal/queue {\"action\": \"retry\",\"id\": \"8\"}", a.Cereri[1]);
             }
             // plata cu cardul reusita, fara camp de stare in raspuns
             using (Ascultator a = new Ascultator((cale, corp) => Encoding.UTF8.GetBytes("{\"Success\":true,\"Result\":0}")))
-                Assert.Equal("OK: Status: Result:0", new SericiuPosPayment("http://" + a.Adresa).TrimiteSumaPos(9m, "1"));
+                Assert.Equal("OK: Status: Result:0", new ServiciuPosPayment("http://" + a.Adresa).TrimiteSumaPos(9m, "1"));
         }
 
         [Fact]

@@ -5,13 +5,13 @@ using System.Text;
 
 namespace FoPrintCsarp
 {
-    public class SericiuPosPayment
+    public class ServiciuPosPayment
     {
         public String GlobalLinkPOS = "";
-        public SericiuPosPayment()
+        public ServiciuPosPayment()
         {
         }
-        public SericiuPosPayment(String link)
+        public ServiciuPosPayment(String link)
         {
             GlobalLinkPOS = link;
         }
