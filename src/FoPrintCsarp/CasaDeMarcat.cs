@@ -459,13 +459,13 @@ namespace FoPrintCsarp
                     if(util_ldir.IndexOf("OK")==0)
                     {
                         // The response is polled once a second for up to 30 seconds. Setting i to
-                        // 30 leaves the loop at the first non-empty answer. RapunsCasa also has
+                        // 30 leaves the loop at the first non-empty answer. RaspunsCasa also has
                         // its own time limit, nr_max_secunde_raspuns, counted from when the file
                         // was written.
                         for (int i = 0; i < 30; i++)//
                         {
                             System.Threading.Thread.Sleep(1000);
-                            util_ldir = RapunsCasa();
+                            util_ldir = RaspunsCasa();
                             Status = Status + "\r\nRaspuns casa "+(i+1).ToString()+" : " + util_ldir;
                             if (util_ldir.Length > 0)
                                 i = 30;
@@ -547,7 +547,7 @@ namespace FoPrintCsarp
                         for (int i = 0; i < 30; i++)//
                         {
                             System.Threading.Thread.Sleep(1000);
-                            util_ldir = RapunsCasa();
+                            util_ldir = RaspunsCasa();
                             Status = Status + "\r\nRaspuns casa " + (i + 1).ToString() + " : " + util_ldir;
                             if (util_ldir.Length > 0)
                                 i = 30;
@@ -1445,7 +1445,7 @@ namespace FoPrintCsarp
                 try
                 {
                     // Daisy always uses fixed file names. The old answer file is deleted first so
-                    // RapunsCasa cannot read a stale answer.
+                    // RaspunsCasa cannot read a stale answer.
                     NumeFisierInchideBon = DirectorBon + "/DEFEXEC.TXT";
                     System.IO.StreamWriter file = new System.IO.StreamWriter(NumeFisierInchideBon);
                     file.Write(fisierbon);
@@ -1802,7 +1802,7 @@ namespace FoPrintCsarp
         ///  Verifica raspunsul de la casa de marcat
         /// </summary>
         /// <returns></returns>
-        public string RapunsCasa()
+        public string RaspunsCasa()
         {
             string rez = "";
             if (ModelCasa.ToUpper().IndexOf("POSTERMINAL") >= 0 || ModelCasa.ToUpper() == "ATHLOS" || 
