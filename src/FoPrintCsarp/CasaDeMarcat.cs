@@ -162,14 +162,14 @@ namespace FoPrintCsarp
             }
             // The returned connection text is only logged. For file-based models it begins with
             // "OK" or "NOK" depending on whether the folder exists.
-            string util_ldir = DeschideConexiune(com, br, ldir);
+            string rezultat = DeschideConexiune(com, br, ldir);
             if (Status.IndexOf("OK") != 0)
             {
-                return util_ldir;
+                return rezultat;
             }
             else
             {
-                Status = Status + "\r\nDeschide conexiune : " + util_ldir;
+                Status = Status + "\r\nDeschide conexiune : " + rezultat;
 
             }
             if (tip == "bon")
@@ -262,16 +262,16 @@ namespace FoPrintCsarp
                 // opened without buyer data.
                 if (cif_client != "" && cif_client != "-" && cif_client.ToLower() != "false")
                 {
-                    util_ldir = DeschideBonFiscal(nume_client, cif_client, nrreg_client, adresa_client, judet_client);
+                    rezultat = DeschideBonFiscal(nume_client, cif_client, nrreg_client, adresa_client, judet_client);
                 }
                 else
-                    util_ldir = DeschideBonFiscal("", "", "", "", "");
-                Status = Status + "\r\nDeschide bon fiscal : " + util_ldir;
-                if (util_ldir.IndexOf("OK") != 0)
+                    rezultat = DeschideBonFiscal("", "", "", "", "");
+                Status = Status + "\r\nDeschide bon fiscal : " + rezultat;
+                if (rezultat.IndexOf("OK") != 0)
                 {
                     // A refusal of the register ("Eroare : ...") cancels the receipt left open and
                     // closes the connection.
-                    if (util_ldir.IndexOf("Eroare : ")==0)// erori de comunicare nu de format
+                    if (rezultat.IndexOf("Eroare : ")==0)// erori de comunicare nu de format
                     {
                         AnuleazaBonDeschis();
                         InchideConexiune(com);
@@ -414,10 +414,10 @@ namespace FoPrintCsarp
                    
 
                     // sfarsit citire un produs   
-                    util_ldir = VanzareProdus(nume, um, pret  , cant , dep, cota, val_tot, cod_produs, vals, nume_cota_tva);
+                    rezultat = VanzareProdus(nume, um, pret  , cant , dep, cota, val_tot, cod_produs, vals, nume_cota_tva);
                         // Log entries are numbered from 1, while nr starts at 0.
-                        Status = Status + "\r\n" + (nr + 1).ToString() + " Vanzare : " + util_ldir;
-                        if (util_ldir.IndexOf("OK") != 0)
+                        Status = Status + "\r\n" + (nr + 1).ToString() + " Vanzare : " + rezultat;
+                        if (rezultat.IndexOf("OK") != 0)
                         {
                             Status = Status + "\r\nPRINTARE INCOMPLETA !!!";
                             GataBon = true;
@@ -427,9 +427,9 @@ namespace FoPrintCsarp
                         // is passed the running total that already includes it.
                         if (discount != 0)
                         {
-                            util_ldir = Discount(discount, cota, vals);
-                            Status = Status + "\r\nDiscount : " + util_ldir;
-                            if (util_ldir.IndexOf("OK") != 0)
+                            rezultat = Discount(discount, cota, vals);
+                            Status = Status + "\r\nDiscount : " + rezultat;
+                            if (rezultat.IndexOf("OK") != 0)
                             {
                                 Status = Status + "\r\nPRINTARE INCOMPLETA !!!";
                                 GataBon = true;
@@ -443,20 +443,20 @@ namespace FoPrintCsarp
                     nr = nr + 1;
                     try
                     {
-                        string testcant = jdoc["LiniiBon"][nr]["nume"].ToString();
+                        jdoc["LiniiBon"][nr]["nume"].ToString();
                     }
                     catch { GataBon = true; break; }
                    
                 }
 
                 // Inchide bon
-                util_ldir = InchideBonValoriCuPunct(total_cash, mod_cash, total_card, mod_card, total_tichet, mod_tichet, total_voucher, mod_voucher, total_alta_plata, mod_alta_plata);
-                Status = Status + "\r\nInchide Bon : " + util_ldir;
-                if (util_ldir.IndexOf("OK") == 0)
+                rezultat = InchideBonValoriCuPunct(total_cash, mod_cash, total_card, mod_card, total_tichet, mod_tichet, total_voucher, mod_voucher, total_alta_plata, mod_alta_plata);
+                Status = Status + "\r\nInchide Bon : " + rezultat;
+                if (rezultat.IndexOf("OK") == 0)
                 {
-                    util_ldir = TrimiteBon();
-                    Status = Status + "\r\nTrimite bon : " + util_ldir;
-                    if(util_ldir.IndexOf("OK")==0)
+                    rezultat = TrimiteBon();
+                    Status = Status + "\r\nTrimite bon : " + rezultat;
+                    if(rezultat.IndexOf("OK")==0)
                     {
                         // The response is polled once a second for up to 30 seconds. Setting i to
                         // 30 leaves the loop at the first non-empty answer. RaspunsCasa also has
@@ -465,9 +465,9 @@ namespace FoPrintCsarp
                         for (int i = 0; i < 30; i++)//
                         {
                             System.Threading.Thread.Sleep(1000);
-                            util_ldir = RaspunsCasa();
-                            Status = Status + "\r\nRaspuns casa "+(i+1).ToString()+" : " + util_ldir;
-                            if (util_ldir.Length > 0)
+                            rezultat = RaspunsCasa();
+                            Status = Status + "\r\nRaspuns casa "+(i+1).ToString()+" : " + rezultat;
+                            if (rezultat.Length > 0)
                                 i = 30;
                         }
                     }
@@ -476,7 +476,7 @@ namespace FoPrintCsarp
                 InchideConexiune(com);
                 // Only a final result starting with "OK" counts as success. An empty answer after
                 // 30 polls is reported as incomplete.
-                if (util_ldir.IndexOf("OK") == 0)
+                if (rezultat.IndexOf("OK") == 0)
                 {
                 }
                 else
@@ -526,37 +526,37 @@ namespace FoPrintCsarp
                         valMan = Math.Round(ConvertUtil.ToDecimal(param1, new CultureInfo("en-US")), 2, MidpointRounding.AwayFromZero);
                         if (com1 == "scoatere")
                             valMan = 0 - valMan;
-                        util_ldir = NumerarSertar(valMan);
+                        rezultat = NumerarSertar(valMan);
                     }
-                    catch { util_ldir = "NOK"; Status = Status + "\r\nDate invalide JSON : param1"; }
+                    catch { rezultat = "NOK"; Status = Status + "\r\nDate invalide JSON : param1"; }
 
                 }
                 else if (com1 == "X")
-                    util_ldir = RaportX();
+                    rezultat = RaportX();
                 else if (com1 == "Z")
-                { util_ldir = RaportZ(); }
+                { rezultat = RaportZ(); }
                 else if (com1 == "anaf")
                 {
                 }
-                if (util_ldir.IndexOf("OK") == 0)
+                if (rezultat.IndexOf("OK") == 0)
                 {
-                    util_ldir = TrimiteBon();
-                    Status = Status + "\r\nTrimite bon : " + util_ldir;
-                    if (util_ldir.IndexOf("OK") == 0)
+                    rezultat = TrimiteBon();
+                    Status = Status + "\r\nTrimite bon : " + rezultat;
+                    if (rezultat.IndexOf("OK") == 0)
                     {
                         for (int i = 0; i < 30; i++)//
                         {
                             System.Threading.Thread.Sleep(1000);
-                            util_ldir = RaspunsCasa();
-                            Status = Status + "\r\nRaspuns casa " + (i + 1).ToString() + " : " + util_ldir;
-                            if (util_ldir.Length > 0)
+                            rezultat = RaspunsCasa();
+                            Status = Status + "\r\nRaspuns casa " + (i + 1).ToString() + " : " + rezultat;
+                            if (rezultat.Length > 0)
                                 i = 30;
                         }
                     }
                 }
 
                 InchideConexiune(com);
-                if (util_ldir.IndexOf("OK") == 0)
+                if (rezultat.IndexOf("OK") == 0)
                 {
                 }
                 else
@@ -659,7 +659,7 @@ namespace FoPrintCsarp
                 nr = nr + 1;
                 try
                 {
-                    string testcant = bj["LiniiBon"][nr]["nume"].ToString();
+                    bj["LiniiBon"][nr]["nume"].ToString();
                 }
                 catch { GataBon = true; break; }
 
@@ -703,15 +703,15 @@ namespace FoPrintCsarp
                 char[] separatori = new char[1] { '\n' };
                 // The line width is 35 characters by default, 27 for DaisyExpertSX and 18 for
                 // Incotex. Incotex text also has its dots removed.
-                int lut = 35;
+                int latime = 35;
                 string param = text;
-                int erori = 0;
+                int nr_bucati = 0;
                 if (ModelCasa.ToUpper().IndexOf("DAISYEXPERTSX") >= 0)
-                    lut = 27;
+                    latime = 27;
                 else
                     if (ModelCasa.ToUpper().IndexOf("INCOTEX") >= 0)
                 {
-                    lut = 18;
+                    latime = 18;
                     // The dots are removed from text, not from param, but param is reassigned from
                     // the fragments before it is used.
                     text = text.Replace(".", "");
@@ -720,15 +720,15 @@ namespace FoPrintCsarp
                 for (int uu = 0; uu < fragmente.Length; uu++)
                 {
                     param = fragmente[uu];
-                    // Each fragment is cut into pieces of at most lut characters. erori is not
+                    // Each fragment is cut into pieces of at most latime characters. nr_bucati is not
                     // reset between fragments, so at most 10 pieces in total are written for one
-                    // call. Example: 80 characters at lut 35 give pieces of 35, 35 and 10.
-                    while (param.Length > 0 && erori < 10)
+                    // call. Example: 80 characters at latime 35 give pieces of 35, 35 and 10.
+                    while (param.Length > 0 && nr_bucati < 10)
                     {
-                        erori++;
+                        nr_bucati++;
                         string p = param;
-                        if (param.Length > lut)
-                            p = param.Substring(0, lut);
+                        if (param.Length > latime)
+                            p = param.Substring(0, latime);
                         try
                         {
                             if (ModelCasa.ToUpper().IndexOf("FISCALNET") >= 0)
@@ -785,13 +785,13 @@ namespace FoPrintCsarp
             // requested line value is worked out here. Example: 3.333 × 3 = 9.999, which rounds to
             // 10.00. Against a total of 9.99 that gives corectie 0.01, printed after the sale as a
             // "CORECTIE" discount.
-            decimal datet = Math.Round(pret * cantitate, 2, MidpointRounding.AwayFromZero);
+            decimal val_calculata = Math.Round(pret * cantitate, 2, MidpointRounding.AwayFromZero);
             decimal corectie;
             corectie = 0;
 
-            if (datet != total)
+            if (val_calculata != total)
             {
-                corectie = datet - total;
+                corectie = val_calculata - total;
 
 
                 // When the device would print less than requested, the price is raised by 0.01 and
@@ -799,10 +799,9 @@ namespace FoPrintCsarp
                 // 3.33 × 3 = 9.99 against 10.00 becomes 3.34 × 3 = 10.02, with corectie 0.02.
                 if (corectie < 0)
                 {
-                    pret = pret + ConvertUtil.ToDecimal("1") /
-                    ConvertUtil.ToDecimal("100");
-                    datet = Math.Round(pret * cantitate, 2, MidpointRounding.AwayFromZero);
-                    corectie = datet - total;
+                    pret = pret + 0.01m;
+                    val_calculata = Math.Round(pret * cantitate, 2, MidpointRounding.AwayFromZero);
+                    corectie = val_calculata - total;
                 }
             }
             #endregion
@@ -1350,24 +1349,23 @@ namespace FoPrintCsarp
                     procent_disc = Math.Round((-disc) / (total_bon_dupa_vanzare - (disc)) * 100, 2, MidpointRounding.AwayFromZero);
                 }
                 catch { }
-                decimal v_aux = Math.Round(procent_disc * (total_bon_dupa_vanzare - (disc)) /
-                    ConvertUtil.ToDecimal("100"), 2, MidpointRounding.AwayFromZero);
+                decimal val_procent = Math.Round(procent_disc * (total_bon_dupa_vanzare - (disc)) /
+                    100, 2, MidpointRounding.AwayFromZero);
                 // When the rounded percentage yields too little, it is raised by 0.01, and any
                 // remaining difference is printed as a "CORECTIE DISCOUNT" free line.
-                if (v_aux + disc < 0)
+                if (val_procent + disc < 0)
                 {
-                    procent_disc = procent_disc + ConvertUtil.ToDecimal("1") /
-    ConvertUtil.ToDecimal("100");
-                    v_aux = Math.Round(procent_disc * (total_bon_dupa_vanzare - (disc)) /
-                        ConvertUtil.ToDecimal("100"), 2, MidpointRounding.AwayFromZero);
+                    procent_disc = procent_disc + 0.01m;
+                    val_procent = Math.Round(procent_disc * (total_bon_dupa_vanzare - (disc)) /
+                        100, 2, MidpointRounding.AwayFromZero);
                 }
                 // The subtotal command is written before the percentage discount line.
                 fisierbon.AppendLine("T,1,______,_,__;0;;;;");
                 fisierbon.AppendLine("C,1,______,_,__;1;" + procent_disc.ToString().Replace(",", ".") + ";;;;");
-                if (v_aux + disc != 0)
+                if (val_procent + disc != 0)
                 {
                     TiparesteTextPublicitar("CORECTIE DISCOUNT");
-                    fisierbon.AppendLine("E,1,______,_,__;;" + (v_aux + disc).ToString().Replace(",", ".").Replace("-", "") + ";1;;;1;0;;;");
+                    fisierbon.AppendLine("E,1,______,_,__;;" + (val_procent + disc).ToString().Replace(",", ".").Replace("-", "") + ";1;;;1;0;;;");
                 }
             }
             else
@@ -1507,44 +1505,44 @@ namespace FoPrintCsarp
         {
             string rez = "";
             #region Valori de total
-            decimal param1;
-            param1 = 0;
-            decimal param3;
-            param3 = 0;
-            decimal param5;
-            param5 = 0;
-            decimal param7;
-            param7 = 0;
-            decimal param9;
-            param9 = 0;
+            decimal val_cash;
+            val_cash = 0;
+            decimal val_card;
+            val_card = 0;
+            decimal val_tichet;
+            val_tichet = 0;
+            decimal val_cec;
+            val_cec = 0;
+            decimal val_altap;
+            val_altap = 0;
             // Each amount that cannot be parsed with en-US rules is treated as 0.
             try 
             {
-                param1 = ConvertUtil.ToDecimal(cash, new CultureInfo("en-US"));
+                val_cash = ConvertUtil.ToDecimal(cash, new CultureInfo("en-US"));
             }
             catch { }
             try 
             {
-                param3 = ConvertUtil.ToDecimal(card, new CultureInfo("en-US"));
+                val_card = ConvertUtil.ToDecimal(card, new CultureInfo("en-US"));
             }
             catch { }
             try 
             {
-                param5 = ConvertUtil.ToDecimal(tichet, new CultureInfo("en-US"));
+                val_tichet = ConvertUtil.ToDecimal(tichet, new CultureInfo("en-US"));
             }
             catch { }
             try 
             {
-                param7 = ConvertUtil.ToDecimal(cec, new CultureInfo("en-US"));
+                val_cec = ConvertUtil.ToDecimal(cec, new CultureInfo("en-US"));
             }
             catch { }
             try 
             {
-                param9 = ConvertUtil.ToDecimal(altap, new CultureInfo("en-US"));
+                val_altap = ConvertUtil.ToDecimal(altap, new CultureInfo("en-US"));
             }
             catch { }
             #endregion
-            rez = InchideBon(param1, modcash, param3, modcard, param5, modtichet,param7, modcec, param9, modaltap);
+            rez = InchideBon(val_cash, modcash, val_card, modcard, val_tichet, modtichet,val_cec, modcec, val_altap, modaltap);
             return rez;
         }
         public string TrimitePOS(decimal card)
@@ -1858,9 +1856,9 @@ namespace FoPrintCsarp
                                 {
                                     try
                                     {
-                                        int dat1 = raspuns.IndexOf("R,1,");
-                                        if (dat1 > 0)
-                                            raspuns = raspuns.Substring(dat1, raspuns.Length - dat1);
+                                        int pozitie = raspuns.IndexOf("R,1,");
+                                        if (pozitie > 0)
+                                            raspuns = raspuns.Substring(pozitie, raspuns.Length - pozitie);
                                     }
                                     catch { }
                                     if (raspuns.IndexOf(",Er;") < 0)
@@ -2013,14 +2011,14 @@ namespace FoPrintCsarp
 
         public string DeschideConexiune(string ComSauIp, string BaudRateSauPort, string director)
         {
-            int compl1 = 0;
+            int baudport = 0;
             try
             {
                 // A port or speed that is not numeric becomes 0.
-                compl1 = Convert.ToInt32(BaudRateSauPort);
+                baudport = Convert.ToInt32(BaudRateSauPort);
             }
             catch { }
-            return DeschideConexiune(ComSauIp, compl1, director);
+            return DeschideConexiune(ComSauIp, baudport, director);
         }
 
         public string DeschideConexiune(string ComSauIp, int BaudRateSauPort, string director)
@@ -2053,11 +2051,11 @@ namespace FoPrintCsarp
                             {
                                 string[] files = System.IO.Directory.GetFiles(
                                 DirectorBon, "*.bon", System.IO.SearchOption.TopDirectoryOnly);
-                                foreach (string word in files)
+                                foreach (string fisier in files)
                                 {
                                     try
                                     {
-                                        System.IO.File.Delete(word);
+                                        System.IO.File.Delete(fisier);
                                     }
                                     catch { }
                                 }
