@@ -34,25 +34,24 @@ namespace FoPrintCsarp
                 // print efactura
                 if (args[0].IndexOf("efacturasend") > 0)
                 {
-                    string paramtru = "";
+                    string parametri = "";
                     for(int i=0;i<args.Length;i++)
-                        paramtru= paramtru+" "+args[i].ToString();
+                        parametri= parametri+" "+args[i].ToString();
 
                     List<string> aParams = new List<string>();
-                    aParams.AddRange(paramtru.Split(';'));
+                    aParams.AddRange(parametri.Split(';'));
                     if (aParams.Count >= 7)
                     {
                         System.Windows.Forms.MessageBox.Show(aParams.Count.ToString() + "\n" + aParams[0].ToString() + "\n" + aParams[1].ToString() + "\n" + aParams[2].ToString() + "\n" + aParams[3].ToString() + "\n" + aParams[4].ToString() + "\n" + aParams[5].ToString() + "\n" + aParams[6].ToString());
 
                         string fnamePathxml = aParams[1];
-                        string solicituri = aParams[2];
+                        string solicitaFactura = aParams[2];
                         string token = aParams[3];
-                        string printAcK = aParams[4];
-                        string codCerfSif = aParams[5];
-                        string clientoo = aParams[6];
+                        string cui = aParams[4];
+                        string idfactura = aParams[6];
 
-                        string dirxxml = "C:\\\\quadatix-online\\eFactura";
-                        string fromFilefn = System.IO.Path.Combine(dirxxml+"\\XML", fnamePathxml);
+                        string dirFactura = "C:\\\\quadatix-online\\eFactura";
+                        string fromFilefn = System.IO.Path.Combine(dirFactura+"\\XML", fnamePathxml);
                         try
                         {
                             ServicePointManager.Expect100Continue = true;
@@ -61,8 +60,8 @@ namespace FoPrintCsarp
                             System.Net.WebClient woc = new WebClient();
                             try
                             {
-                                if (!System.IO.Directory.Exists(System.IO.Path.Combine(dirxxml+"\\XML")))
-                                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dirxxml + "\\XML"));
+                                if (!System.IO.Directory.Exists(System.IO.Path.Combine(dirFactura+"\\XML")))
+                                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dirFactura + "\\XML"));
                             }
                             catch { }
                             try
@@ -70,13 +69,13 @@ namespace FoPrintCsarp
                                 System.IO.File.Delete(fromFilefn);
                             }
                             catch { }
-                            woc.DownloadFile(solicituri + "/" + fnamePathxml, fromFilefn);
+                            woc.DownloadFile(solicitaFactura + "/" + fnamePathxml, fromFilefn);
                             woc.Dispose();
                         }
                         catch (Exception e)
                         {
                             e.GetBaseException();
-                            System.Windows.Forms.MessageBox.Show(solicituri + "/" + fnamePathxml + "\n" + e.ToString());
+                            System.Windows.Forms.MessageBox.Show(solicitaFactura + "/" + fnamePathxml + "\n" + e.ToString());
                         }
 
                         
@@ -87,7 +86,7 @@ namespace FoPrintCsarp
                             string xmlfile = sr.ReadToEnd();
                             sr.Close();
                             eFactura ef = new eFactura();
-                            string rs = ef.TrimiteFacturaXML(true, xmlfile, clientoo, "", printAcK);
+                            string rs = ef.TrimiteFacturaXML(true, xmlfile, idfactura, "", cui);
                             System.Windows.Forms.MessageBox.Show(rs);
                         }
                         
@@ -163,10 +162,10 @@ namespace FoPrintCsarp
                             try
                             {
                                 Uri uri = new Uri(fromFilefn);
-                                List<string> hostPants = new List<string>();
-                                hostPants.AddRange(uri.Authority.Split('.'));
+                                List<string> hostParts = new List<string>();
+                                hostParts.AddRange(uri.Authority.Split('.'));
 
-                                if (hostPants[(hostPants.Count - 2)] == "quadatix-online" || hostPants[(hostPants.Count - 2)] == "partner-demo")
+                                if (hostParts[(hostParts.Count - 2)] == "quadatix-online" || hostParts[(hostParts.Count - 2)] == "partner-demo")
                                 {
                                     ServicePointManager.Expect100Continue = true;
                                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;

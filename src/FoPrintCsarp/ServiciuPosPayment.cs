@@ -61,10 +61,9 @@ namespace FoPrintCsarp
             {
                 String jsonToSend = "{ \"amount\" : " + suma.ToString("0.00").Replace(",","").Replace(".","")+", \"reference\" : \""+ reference + "\"}";
                 System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient();
-                var contentt = new System.Net.Http.StringContent(jsonToSend, Encoding.UTF8, "application/json");
-                var response = httpClient.PostAsync(url, contentt).GetAwaiter().GetResult();
+                var content = new System.Net.Http.StringContent(jsonToSend, Encoding.UTF8, "application/json");
+                var response = httpClient.PostAsync(url, content).GetAwaiter().GetResult();
                 
-                Boolean OKJson = true;
                 try
                 {
                     string responseString = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
@@ -89,7 +88,7 @@ namespace FoPrintCsarp
                 {
                     result = "NOK: eroare decodare raspuns!";
                 }
-                try { response.Dispose(); contentt.Dispose(); httpClient.Dispose(); } catch { };
+                try { response.Dispose(); content.Dispose(); httpClient.Dispose(); } catch { };
             }
             catch (Exception e)
             {
@@ -124,10 +123,9 @@ namespace FoPrintCsarp
                     link = link.Replace("receipt", "queue");
                 }
                 System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient();
-                var contentt = new System.Net.Http.StringContent(fisierjson, Encoding.UTF8, "application/json");
-                var response = httpClient.PostAsync(link, contentt).GetAwaiter().GetResult();
+                var content = new System.Net.Http.StringContent(fisierjson, Encoding.UTF8, "application/json");
+                var response = httpClient.PostAsync(link, content).GetAwaiter().GetResult();
                 String responseString = "";
-                Boolean OKJson = true;
                 try
                 {
                     responseString = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
@@ -187,12 +185,12 @@ namespace FoPrintCsarp
                 {
                     result = "NOK: eroare decodare raspuns!\n" + ex2.ToString() + "\n\n" + responseString;
                 }
-                try { response.Dispose(); contentt.Dispose(); httpClient.Dispose(); } catch { };
+                try { response.Dispose(); content.Dispose(); httpClient.Dispose(); } catch { };
             }
             catch (Exception e)
             {
                 if (e.ToString().IndexOf("Unable to connect to the remote server")>0)
-                    result = result = "NOK: NoService: Nu este instalat driverul POSTerminal! Nu avem raspuns: "+link;
+                    result = "NOK: NoService: Nu este instalat driverul POSTerminal! Nu avem raspuns: "+link;
                 else
                     result = "NOK: NoService: " + e.ToString();
             }

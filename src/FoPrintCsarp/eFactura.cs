@@ -20,13 +20,12 @@ namespace FoPrintCsarp
 
         private void SalveazaLog(string idfac, string tip, string Raspuns, string RequestXML, string RaspunsXML, string user, string indexincarcare)
         {
-            string surveyResponseTimestamp = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-            var FacturaId = "0";
+            string dataOra = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             try
             {
                 string folderfacturi = Application.StartupPath + "\\" + "eFactura";
                 Directory.CreateDirectory(folderfacturi);
-                File.AppendAllText(folderfacturi + "\\" + "eFactura.log", surveyResponseTimestamp + " " + tip + " factura: " + idfac + " user: " + user +
+                File.AppendAllText(folderfacturi + "\\" + "eFactura.log", dataOra + " " + tip + " factura: " + idfac + " user: " + user +
                     " index: " + indexincarcare + " raspuns: " + Raspuns + "\r\n" + RequestXML + "\r\n" + RaspunsXML + "\r\n\r\n");
             }
             catch { }
@@ -325,7 +324,6 @@ namespace FoPrintCsarp
                 zipInputStream.Password = password;
 
             ZipEntry theEntry;
-            string tmpEntry = String.Empty;
             while ((theEntry = zipInputStream.GetNextEntry()) != null)
             {
                 string directoryName = outputFolder;
@@ -379,7 +377,7 @@ namespace FoPrintCsarp
                 File.Delete(zipPathAndFile);
         }
 
-        private string SpecialCaratcereXML(string text)
+        private string SpecialCaractereXML(string text)
         {
             try
             {
