@@ -42,7 +42,7 @@ namespace DraveVex
 
 		private void showMsg(string sx)
 		{
-			err = sx.ToString();
+			err = sx;
 		}
 
 		/// <summary>
@@ -250,13 +250,8 @@ namespace DraveVex
 			string ret = "OK";
 
             // The price correction is sent as a discount, so negative.
-            decimal paddv = 0 - dis;
-            decimal padisc = 0;
-            decimal namedd = 0;
-            decimal categ = 0;
-            string namplu = "";
-            string nameplue = "";
-            int HH = 0;
+            decimal discCorectie = 0 - dis;
+            int nrdep = 0;
 			// ------------------------------------
 			OptionVATClass CTVA = OptionVATClass.VAT_class_A;
 			if (ctva == "2") CTVA = OptionVATClass.VAT_class_B;
@@ -264,10 +259,10 @@ namespace DraveVex
 			else if (ctva == "4") CTVA = OptionVATClass.VAT_class_D;
 			else if (ctva == "5") CTVA = OptionVATClass.VAT_class_E;
 			else if (ctva == "6") CTVA = OptionVATClass.Alte_taxe;
-            // A department that is not numeric leaves HH at 0.
+            // A department that is not numeric leaves nrdep at 0.
             try
             {
-                HH = System.Convert.ToInt32(dep);
+                nrdep = System.Convert.ToInt32(dep);
 
             } catch { }
 			// The name is cut to 32 characters and the unit to 3. They are joined with a backtick
@@ -303,7 +298,7 @@ namespace DraveVex
                 {
                     err = "";
                     Do("SaleOrCorrectionPLUwithVATdefinitionBelongingToDEP_1", new { NamePLU = numeprodus + "`" + um, OptionVATClass = CTVA, Price = pret, Quantity = cantitate,
-                                DepNo = HH, DiscAddP=padisc, DiscAddV=paddv, DiscNamed=namedd, Category = categ, NamePLUextension = namplu, AdditionalNamePLU = nameplue });
+                                DepNo = nrdep, DiscAddP = 0m, DiscAddV=discCorectie, DiscNamed = 0m, Category = 0m, NamePLUextension = "", AdditionalNamePLU = "" });
                 }
                 catch (SException serr)
                 {                    
@@ -543,26 +538,26 @@ namespace DraveVex
             	try
 				{
 					err = "";
-                    string field4 = "";
-                    string field3 = "-";
+                    string inceputadresa = "";
+                    string restadresa = "-";
                     if(adresa.Length > 30)
                     {
-                        field4 = adresa.Substring(0, 30);
+                        inceputadresa = adresa.Substring(0, 30);
                         // The part of the address after 30 characters goes to InvFree1.
-                        field3 = adresa.Substring(30, adresa.Length - 30);
+                        restadresa = adresa.Substring(30, adresa.Length - 30);
                     } else
-                        field4 = adresa;
+                        inceputadresa = adresa;
 
 					Do("OpenSpecialFiscDocument", new { 
                         Number = IdUOperator, 
                         Password = ParolaOperator,
                         CustomerVATNo = cif,
                         InvRecipient = client,
-                        InvFree1 = field3,
+                        InvFree1 = restadresa,
                         InvFree2 = "Jud: " + judet,
                         InvFree3 = "Nr Reg: " + nrreg,                        
                         InvFree4 = "-",
-                        Address = field4
+                        Address = inceputadresa
 					});
 				}
 				catch (SException serr)
