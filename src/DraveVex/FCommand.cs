@@ -32,7 +32,7 @@ namespace DraveVex
         public static string ExecutePost(object sender, string RequestData, bool IsReciept = false)
         {
             string DBURL = "http://" + FDevice.IPAddress + "/db_otf_xml.xml";
-            byte[] DATU = Encoding.ASCII.GetBytes(RequestData);
+            byte[] RequestBytes = Encoding.ASCII.GetBytes(RequestData);
             string Response = null;
             FDevice.ExeptionWeb = null;
             FDevice.ExeptionWebBody = null;
@@ -53,14 +53,14 @@ namespace DraveVex
                 // The body is always ASCII-encoded, whatever this header declares, so non-ASCII
                 // text must be URL-encoded by the caller before it gets here.
                 requestWEB.ContentType = " application / json; charset = UTF - 8";
-                requestWEB.ContentLength = DATU.Length;
-                requestWEB.Headers[HttpRequestHeader.Authorization] = Convert.ToString("Basic ") + Credentials;
+                requestWEB.ContentLength = RequestBytes.Length;
+                requestWEB.Headers[HttpRequestHeader.Authorization] = "Basic " + Credentials;
                 // The timeout is read from FDevice on every call, which is what lets BufferClear
                 // shorten it for a single request.
                 requestWEB.Timeout = FDevice.Timeout;
-                using (Stream datu = requestWEB.GetRequestStream())
+                using (Stream RequestStream = requestWEB.GetRequestStream())
                 {
-                    datu.Write(DATU, 0, DATU.Length);
+                    RequestStream.Write(RequestBytes, 0, RequestBytes.Length);
                 }
                 WebResponse wr = requestWEB.GetResponse();
                 StreamReader sr = new StreamReader(wr.GetResponseStream());
@@ -203,13 +203,11 @@ namespace DraveVex
                 // The first three characters are dropped and all spaces removed, so the rest must
                 // read like day/month/year immediately followed by hour:minute to match the format
                 // below.
-                var WaiterTime = xmlfile.SelectSingleNode("//GEN_PAR/FiscalDayExpiryDateTime").InnerText;
-                var WaiterTime2 = WaiterTime.Substring(3);
-                var WaiterTime3 = WaiterTime2.Replace(" ", "");
-                string fromatt = "d/M/yyyyH:m";
+                string ExpiryText = xmlfile.SelectSingleNode("//GEN_PAR/FiscalDayExpiryDateTime").InnerText.Substring(3).Replace(" ", "");
+                string ExpiryFormat = "d/M/yyyyH:m";
                 // If parsing fails, FiscalDayExpiryDateTime becomes DateTime.MinValue, so the
                 // check below sees the day as expired.
-                DateTime.TryParseExact(WaiterTime3, fromatt, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out FDevice.FiscalDayExpiryDateTime);
+                DateTime.TryParseExact(ExpiryText, ExpiryFormat, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out FDevice.FiscalDayExpiryDateTime);
                 // Only when no receipt is open does a passed expiry replace LastError with a local
                 // error 401 that asks for a Z report. A receipt in progress is never flagged this
                 // way.
@@ -235,14 +233,14 @@ namespace DraveVex
         }
         #endregion
         #region Gen
-        static bool IsNumberOdd(int Number)
+        static bool IsNumberEven(int Number)
         {
-            bool IsOdd;
+            bool IsEven;
             if (Number % 2 == 0)
-                IsOdd = true;
+                IsEven = true;
             else
-                IsOdd = false;
-            return IsOdd;
+                IsEven = false;
+            return IsEven;
         }
 
         /// <summary>
@@ -443,9 +441,8 @@ namespace DraveVex
                 string DataString = ExecutePost(MethodBase.GetCurrentMethod().Name, "Order=Pay&Use=CashIn&Code=1&Amount=" + sAmount + "&Do=&Order=cmd&Action=End_Rcpt&Do=&db=pay&sync&makexmlotf=stat");
 
                 xmlfile.LoadXml(DataString);
-                XmlDocument xml = xmlfile;
-                FDevice.AmountFromCashIn = Convert.ToDecimal(xml.SelectSingleNode("//PAY/AmountFromCashIn").InnerText);
-                FDevice.AmountToCashOut = Convert.ToDecimal(xml.SelectSingleNode("//PAY/AmountToCashOut").InnerText);
+                FDevice.AmountFromCashIn = Convert.ToDecimal(xmlfile.SelectSingleNode("//PAY/AmountFromCashIn").InnerText);
+                FDevice.AmountToCashOut = Convert.ToDecimal(xmlfile.SelectSingleNode("//PAY/AmountToCashOut").InnerText);
             }
             catch (Exception ex)
             {
@@ -475,9 +472,8 @@ namespace DraveVex
                 string DataString = ExecutePost(MethodBase.GetCurrentMethod().Name, "Order=Pay&Use=CashOut&Code=1&Amount=" + sAmount + "&Do=&Order=cmd&Action=End_Rcpt&Do=&db=pay&sync&makexmlotf=stat");
 
                 xmlfile.LoadXml(DataString);
-                XmlDocument xml = xmlfile;
-                FDevice.AmountFromCashIn = Convert.ToDecimal(xml.SelectSingleNode("//PAY/AmountFromCashIn").InnerText);
-                FDevice.AmountToCashOut = Convert.ToDecimal(xml.SelectSingleNode("//PAY/AmountToCashOut").InnerText);
+                FDevice.AmountFromCashIn = Convert.ToDecimal(xmlfile.SelectSingleNode("//PAY/AmountFromCashIn").InnerText);
+                FDevice.AmountToCashOut = Convert.ToDecimal(xmlfile.SelectSingleNode("//PAY/AmountToCashOut").InnerText);
             }
             catch (Exception ex)
             {
@@ -861,9 +857,8 @@ namespace DraveVex
             try
             {
                 xmlfile.LoadXml(DataString);
-                XmlDocument xmlfile1 = xmlfile;
-                FDevice.DeviceSerialNo = xmlfile1.SelectSingleNode("/NET_TAX_DATABASE/@DeviceSerialNo").InnerText;
-                XmlNodeList nodes = xmlfile1.GetElementsByTagName("FMEM");
+                FDevice.DeviceSerialNo = xmlfile.SelectSingleNode("/NET_TAX_DATABASE/@DeviceSerialNo").InnerText;
+                XmlNodeList nodes = xmlfile.GetElementsByTagName("FMEM");
                 foreach (XmlNode Z in nodes)
                 {
                     if (Z.FirstChild.InnerText == "28:GRAND TOTALA *Z*")
@@ -897,9 +892,8 @@ namespace DraveVex
             try
             {
                 xmlfile.LoadXml(DataString);
-                XmlDocument xmlfile1 = xmlfile;
-                FDevice.DeviceSerialNo = xmlfile1.SelectSingleNode("/NET_TAX_DATABASE/@DeviceSerialNo").InnerText;
-                XmlNodeList nodes = xmlfile1.GetElementsByTagName("FMEM");
+                FDevice.DeviceSerialNo = xmlfile.SelectSingleNode("/NET_TAX_DATABASE/@DeviceSerialNo").InnerText;
+                XmlNodeList nodes = xmlfile.GetElementsByTagName("FMEM");
                 foreach (XmlNode Z in nodes)
                 {
                     if (Z.FirstChild.InnerText == "28:GRAND TOTALA *Z*")
@@ -968,9 +962,8 @@ namespace DraveVex
             try
             {
                 xmlfile.LoadXml(DataString);
-                XmlDocument xmlfile1 = xmlfile;
-                FDevice.DeviceSerialNo = xmlfile1.SelectSingleNode("/NET_TAX_DATABASE/@DeviceSerialNo").InnerText;
-                XmlNodeList nodes = xmlfile1.GetElementsByTagName("FMEM");
+                FDevice.DeviceSerialNo = xmlfile.SelectSingleNode("/NET_TAX_DATABASE/@DeviceSerialNo").InnerText;
+                XmlNodeList nodes = xmlfile.GetElementsByTagName("FMEM");
                 foreach (XmlNode Z in nodes)
                 {
                     if (Z.FirstChild.InnerText == "28:GRAND TOTALA *Z*")
@@ -2380,8 +2373,8 @@ namespace DraveVex
             FDevice.ValRet = true;
             FDevice.Exeption = null;
             string DataString;
-            string Barcode128Suffix;
-            string Barcode128NoSuffix;
+            string Barcode128Prefix;
+            string Barcode128NoPrefix;
             string prePrint = null;
             if (CodeBar == 93)
             {
@@ -2393,22 +2386,22 @@ namespace DraveVex
             else if (CodeBar == 128)
             {
                 // For code 128 the digits are printed in code set C, which packs digit pairs. When
-                // IsNumberOdd returns true the whole code goes after {C. Otherwise the first
+                // IsNumberEven returns true the whole code goes after {C. Otherwise the first
                 // character is placed before {C. For example, "12345" becomes `[11{C2345].
-                if (IsNumberOdd(BarCode.Length))
+                if (IsNumberEven(BarCode.Length))
                 {
-                    Barcode128Suffix = null;
-                    Barcode128NoSuffix = BarCode;
+                    Barcode128Prefix = null;
+                    Barcode128NoPrefix = BarCode;
                 }
                 else
                 {
-                    Barcode128Suffix = BarCode.Substring(0, 1);
-                    Barcode128NoSuffix = BarCode.Substring(1, BarCode.Length - 1);
+                    Barcode128Prefix = BarCode.Substring(0, 1);
+                    Barcode128NoPrefix = BarCode.Substring(1, BarCode.Length - 1);
                 }
                 if (HumanRead)
-                    prePrint = "db=titles&code=2&line_7=`[1" + Barcode128Suffix + "{C" + Barcode128NoSuffix + "]&line_8=" + BarCode + "&store=&db=gen_par&ask=BatChargeStatus&sync=&makexmlotf=stat";
+                    prePrint = "db=titles&code=2&line_7=`[1" + Barcode128Prefix + "{C" + Barcode128NoPrefix + "]&line_8=" + BarCode + "&store=&db=gen_par&ask=BatChargeStatus&sync=&makexmlotf=stat";
                 else
-                    prePrint = "db=titles&code=2&line_7=`[1" + Barcode128Suffix + "{C" + Barcode128NoSuffix + "]&line_8=&store=&db=gen_par&ask=BatChargeStatus&sync=&makexmlotf=stat";
+                    prePrint = "db=titles&code=2&line_7=`[1" + Barcode128Prefix + "{C" + Barcode128NoPrefix + "]&line_8=&store=&db=gen_par&ask=BatChargeStatus&sync=&makexmlotf=stat";
             }
             try
             {
