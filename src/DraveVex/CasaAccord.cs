@@ -233,8 +233,7 @@ namespace DraveVex
                     result = result + "\n" + Discount(dis, ctva);
             }
 
-            string rez = Result();
-            return result + rez;
+            return result + Result();
         }
 
         public string TiparesteTextPublicitar(string text)
@@ -244,8 +243,7 @@ namespace DraveVex
 
             FCommand.ItemComment(text);
 
-            string rez = Result();
-            return result + rez;
+            return result + Result();
         }
 
         public string Discount(decimal discount, string ctva)
@@ -264,8 +262,7 @@ namespace DraveVex
 
             FCommand.ItemDiscountInValue(discount.ToString("0.00").Replace(".", ","));
 
-            string rez = Result();
-            return result + rez;
+            return result + Result();
         }
 
         public string InchideBon(decimal cash, string modcash, decimal card, string modcard, decimal tichet, string modtichet, decimal cec, string modcec, decimal altap, string modaltap)
@@ -294,8 +291,7 @@ namespace DraveVex
                 FCommand.Cash("0", modcash);
 
 
-            string rez = Result();
-            return result + rez;
+            return result + Result();
         }
 
         /// <summary>
